@@ -9,6 +9,7 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraTreeList.Columns;
 using log4net;
 using PELDEBEX.Client.Access.Cache;
+using Shared = PELDEBEX.Client.Access.Cache.Shared;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Config;
 using PELDEBEX.Client.Framework;
@@ -132,8 +133,25 @@ namespace PELDEBEX.Client.Task.ListPanel
 
         #endregion
 
+        public CtrlTaskList()
+            : base(ServerProvider.Server.TaskDB, ControlIconList.Task, "Task.Module.Viewer", "Task.Module.LogPanel", "Task.Module.ListPanel")
+        {
+            InitializeComponent();
+            InitControls();
+            Initialize();
+            RegisterHandlers();
+        }
+
         private void Initialize()
         {
+            SetFilterButton(AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Filter")), AccessRight.Read, null));
+            SetLevelMenu(AddBarItem(new BarSubItem(LanguageService.GetString("Task.Bar.Level")), AccessRight.Read, null));
+            SetCompanyLevelItem(AddBarItem(new BarCheckItem(LanguageService.GetString("Task.Bar.CompanyLevel"), ControlIconList.Company), AccessRight.Read, OnCompanyLevelClicked, GetLevelMenu()));
+            SetProjectLevelItem(AddBarItem(new BarCheckItem(LanguageService.GetString("Task.Bar.ProjectLevel"), ControlIconList.Project), AccessRight.Read, OnProjectLevelClicked, GetLevelMenu()));
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Assign")), AccessRight.Edit, (i, r) => AssignUsers());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.MarkComplete")), AccessRight.Edit, (i, r) => MarkCompleted());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Open")), AccessRight.Read, (i, r) => OpenSelectedTasks());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.New")), AccessRight.Edit, (i, r) => CreateNewTask());
         }
 
         #region Properties

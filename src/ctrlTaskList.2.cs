@@ -22,7 +22,7 @@ using PELDEBEX.Client.Icon;
 using PELDEBEX.Client.Language;
 using PELDEBEX.Client.Task.Components;
 using PELDEBEX.Library.BaseTreeList;
-using Library.BasePanels;
+using PELDEBEX.Library.BasePanels;
 using PELDEBEX.Library.FormLibrary;
 
 namespace PELDEBEX.Client.Task.ListPanel
@@ -147,6 +147,11 @@ namespace PELDEBEX.Client.Task.ListPanel
         private void InitEvents()
         {
             m_lvwList.CompareNodeValues += new CompareNodeValuesEventHandler(m_lvwList_CompareNodeValues);
+            FilterButton = AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Filter")), AccessRight.Read, (i, r) => OnFilter());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Delete")), AccessRight.RemoveItem, (i, r) => OnRemove());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.Assign")), AccessRight.Edit, (i, r) => OnAssign());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.MarkComplete")), AccessRight.Edit, (i, r) => OnMarkComplete());
+            AddBarItem(new BarButtonItem(LanguageService.GetString("Task.Bar.History")), AccessRight.Read, (i, r) => OnShowHistory());
         }
 
         private void m_lvwList_CompareNodeValues(object sender, DevExpress.XtraTreeList.CompareNodeValuesEventArgs e)
@@ -247,7 +252,7 @@ namespace PELDEBEX.Client.Task.ListPanel
             }
             
             Tuple<string, Guid>[] users = UserDB.ReadAll().Select(x => new Tuple<string, Guid>(x.Name, x.Id)).ToArray();
-            using (frmChooseUsers chooseUserForm = new frmChooseUsers(users))
+            using (FrmChooseUser chooseUserForm = new FrmChooseUser(users))
             {
                 // The dialog is preselected with the assignees of the first selected task only.
                 // The chosen set then replaces the assignees of every selected task.
