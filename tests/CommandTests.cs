@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
 using PELDEBEX.Client.Access.Proxy;
@@ -109,7 +108,7 @@ namespace PELDEBEX.Tests
         public void CopyPutsTheSelectionOnTheClipboard()
         {
             IModule panel = Loaded("Company:acme", "Call Acme about renewal", "Prepare offer");
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Grid(panel), new object[] { new KeyEventArgs(Keys.Control | Keys.C) });
+            Press(panel, Keys.Control | Keys.C);
             var copied = (TaskDragItem)Clipboard.GetDataObject().GetData(typeof(TaskDragItem));
             Assert.Equal(new[] { "Prepare offer", "Call Acme about renewal" }, copied.Items.Select(i => i.Item.Subject));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PELDEBEX.Client;
 using PELDEBEX.Client.Access.Proxy;
@@ -90,6 +91,11 @@ namespace PELDEBEX.Tests
         {
             var items = All((Control)panel).OfType<ToolStrip>().First().Items.Cast<ToolStripItem>();
             return items.Concat(items.OfType<ToolStripDropDownItem>().SelectMany(d => d.DropDownItems.Cast<ToolStripItem>())).First(i => i.Text == caption);
+        }
+
+        protected static void Press(object panel, Keys keys)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Grid(panel), new object[] { new KeyEventArgs(keys) });
         }
 
         // Answers the next modal dialog, a message box too, with the button of this text, after act; its
