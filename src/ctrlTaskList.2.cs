@@ -408,7 +408,7 @@ namespace PELDEBEX.Client.Task.ListPanel
                 row["StartDate"] = log.Item.StartDate.ToLocalTime();
 
             if (log.Item.EndDate.Year > ServerCluster.Common.Constants.SqlMinimumDateTime.Year)
-                row["DueDate"] = log.Item.EndDate;
+                row["DueDate"] = log.Item.EndDate.ToLocalTime();
 
             row["Progress"] = log.Item.PercentComplete;    
 
