@@ -486,7 +486,7 @@ namespace PELDEBEX.Client.Task.ListPanel
         private void CreateNewTask()
         {
             // Needs a current selection; with none, no task is created.
-            if (m_lastRequest == null || m_lastRequest.Entities[0] == null)
+            if (m_lastRequest == null || m_lastRequest.Entities.FirstOrDefault() == null)
             {
                 return;
             }
@@ -533,7 +533,7 @@ namespace PELDEBEX.Client.Task.ListPanel
                     return null;
                 }
 
-                if (param.ParentEntity.EntityType != EntityType.Project && m_lastRequest.ParentEntity.EntityType != EntityType.Project)
+                if (param.ParentEntity?.EntityType != EntityType.Project && m_lastRequest.ParentEntity?.EntityType != EntityType.Project)
                     if (param.EqualsEntities(m_lastRequest.Entities))
                         return null;
             }
@@ -548,7 +548,9 @@ namespace PELDEBEX.Client.Task.ListPanel
                 SetEntityLevel(ItemList.Task.GetEntityLevel(m_lastRequest.Type));
             }
 
-            RefreshData();
+            // An empty entity list is still stored as the last request, but nothing is loaded.
+            if (m_lastRequest.Entities.Length > 0)
+                RefreshData();
 
             return null;
         }

@@ -231,7 +231,7 @@ namespace PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs
         public override bool Equals(object obj)
         {
             var other = obj as MultiEntityArgs;
-            return other != null && EqualsEntities(other.Entities) && other.ParentEntity.Entity.Equals(ParentEntity.Entity) && other.ParentRelation == ParentRelation;
+            return other != null && EqualsEntities(other.Entities) && Equals(other.ParentEntity?.Entity, ParentEntity?.Entity) && other.ParentRelation == ParentRelation;
         }
     }
 }

@@ -305,7 +305,7 @@ namespace PELDEBEX.Client.Task.ListPanel
         private void OnFilter()
         {
             // Filtering needs a previous load request with a first entity.
-            if (m_lastRequest == null || m_lastRequest.Entities[0] == null)
+            if (m_lastRequest == null || m_lastRequest.Entities.FirstOrDefault() == null)
                 return;
 
             // The parent combo is offered only when the first entity is a contact.

@@ -6,7 +6,9 @@ using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Framework;
 using PELDEBEX.Client.Framework.Business;
 using PELDEBEX.Client.Framework.Generic;
+using PELDEBEX.Client.Framework.Main.BusinessPanel.EventArgs;
 using PELDEBEX.Client.Task.Components;
+using PELDEBEX.ServerCluster.Common;
 using Xunit;
 using Task = PELDEBEX.ServerCluster.Task.Task;
 
@@ -44,6 +46,8 @@ namespace PELDEBEX.Tests
             });
             Click(panel, "Filter");
             Assert.Equal(new[] { "Follow up with Carl" }, Subjects(panel));
+            panel.PerformAction<Task, string>(Load, this, new MultiEntityArgs(new EntityArgs[0], Entity("Contact:carl"), EntityRelationType.None));
+            Click(panel, "Filter");
         }
 
         [Fact]

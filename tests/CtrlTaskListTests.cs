@@ -48,6 +48,14 @@ namespace PELDEBEX.Tests
             Assert.False(((ToolStripButton)BarItem(list, "Filter")).Checked);
             Show(list, Request("Contact:carl", "Project:erp", EntityRelationType.LinkedTo));
             Assert.Equal(2, Rows(list).Count);
+            Show(list, new MultiEntityArgs(new[] { Entity("Contact:dora") }, null, EntityRelationType.None));
+            Assert.Equal(new[] { "Review shop design" }, Subjects(list));
+            Show(list, new MultiEntityArgs(new[] { Entity("Contact:carl") }, null, EntityRelationType.None));
+            Show(list, Request("Contact:carl"));
+            Assert.Equal(2, Rows(list).Count);
+            Show(list, new MultiEntityArgs(new EntityArgs[0], Entity("Company:acme"), EntityRelationType.None));
+            Assert.Equal(2, Rows(list).Count);
+            BarItem(list, "New task").PerformClick();
         }
 
         [Fact]
