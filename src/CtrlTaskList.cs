@@ -224,22 +224,22 @@ namespace PELDEBEX.Client.Task.ListPanel
         #endregion Properties
 
         #region Message Handler
-        private void OnCompanyLevelClicked(BarItem e, AccessRight o)
+        private void OnCompanyLevelClicked(BarItem item, AccessRight right)
         {
             ChangeEntityLevel(EntityLevel.Company);
         }
 
-        private void OnProjectLevelClicked(BarItem e, AccessRight o)
+        private void OnProjectLevelClicked(BarItem item, AccessRight right)
         {
             ChangeEntityLevel(EntityLevel.Project);
         }
 
-        private void ChangeEntityLevel(EntityLevel e)
+        private void ChangeEntityLevel(EntityLevel level)
         {
-            SetEntityLevel(e);
+            SetEntityLevel(level);
 
             // Repeats the save already done inside SetEntityLevel.
-            ItemList.Task.SetEntityLevel(m_lastRequest.Type, e);
+            ItemList.Task.SetEntityLevel(m_lastRequest.Type, level);
             ItemList.InstanceOf().SaveConfig();
 
             RefreshData();
@@ -258,8 +258,8 @@ namespace PELDEBEX.Client.Task.ListPanel
         protected override void Copy()
         {
             var dataObject = new DataObject();
-            var task = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
-            dataObject.SetData(typeof(TaskDragItem), task);
+            var item = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
+            dataObject.SetData(typeof(TaskDragItem), item);
             // The copied data stays on the clipboard after the application exits.
             Clipboard.SetDataObject(dataObject, true);
         }
@@ -276,8 +276,8 @@ namespace PELDEBEX.Client.Task.ListPanel
         }
 
 
-        #region Event Handers
-        private System.EventArgs OnTaskChanged(string e, object o, System.EventArgs p)
+        #region Event Handlers
+        private EventArgs OnTaskChanged(string key, object sender, EventArgs e)
         {
             // Nothing is shown yet, so no task change can concern this panel.
             if (m_lastRequest == null || m_lastRequest.Entities.Length == 0)
@@ -285,7 +285,7 @@ namespace PELDEBEX.Client.Task.ListPanel
                 return null;
             }
 
-            var entityEventArg = p as MessageReceivedArgs<ServerCluster.Task.Task, TaskMessageType>;
+            var entityEventArg = e as MessageReceivedArgs<ServerCluster.Task.Task, TaskMessageType>;
             if (entityEventArg == null)
             {
                 return null;
@@ -368,7 +368,7 @@ namespace PELDEBEX.Client.Task.ListPanel
 
             return base.OnItemUpdated(key, sender, param);
         }
-        #endregion Event Handers
+        #endregion Event Handlers
 
         #region Overrides of DataControlBase
 
@@ -425,16 +425,16 @@ namespace PELDEBEX.Client.Task.ListPanel
             }
             else
             {
-                var items = Shared.UserDB.ReadAll().Select(x => new Tuple<string, Guid>(x.Name, x.Id)).ToArray();
+                var users = Shared.UserDB.ReadAll().Select(x => new Tuple<string, Guid>(x.Name, x.Id)).ToArray();
 
-                using (var o = new FrmChooseUser(items))
+                using (var chooseUserForm = new FrmChooseUser(users))
                 {
                     // The dialog opens with the assignees of the first selected task; the chosen
                     // set then replaces the assignees of every selected task.
-                    o.SetSelectedUsers(Server.TaskDB.GetTaskAssignees(Selection.First().Item.Id));
-                    if (o.ShowDialog(Global.Global.FrmMain) == DialogResult.OK)
+                    chooseUserForm.SetSelectedUsers(Server.TaskDB.GetTaskAssignees(Selection.First().Item.Id));
+                    if (chooseUserForm.ShowDialog(Global.Global.FrmMain) == DialogResult.OK)
                     {
-                        IList<Guid> selectedUserIds = o.GetSelectedUsers();
+                        IList<Guid> selectedUserIds = chooseUserForm.GetSelectedUsers();
 
                         foreach (NewEventArgs<ServerCluster.Task.Task> args in Selection)
                         {
@@ -452,10 +452,10 @@ namespace PELDEBEX.Client.Task.ListPanel
 
         private void MarkCompleted()
         {
-            IList<TaskProperty> progressUnits = ServerProvider.Server.TaskPropertyDB.ReadAll();
+            IList<TaskProperty> taskProperties = ServerProvider.Server.TaskPropertyDB.ReadAll();
             // Uses the first progress unit flagged as completed; if none exists, tasks get 100
             // percent but keep their current status.
-            TaskProperty completedProgressUnit = progressUnits.FirstOrDefault(p => p.PropertyType == TaskPropertyType.ProgressUnit && p.IsCompleted);
+            TaskProperty completedProgressUnit = taskProperties.FirstOrDefault(p => p.PropertyType == TaskPropertyType.ProgressUnit && p.IsCompleted);
 
             foreach (NewEventArgs<ServerCluster.Task.Task> args in Selection)
             {
@@ -508,9 +508,9 @@ namespace PELDEBEX.Client.Task.ListPanel
             return false;
         }
         #endregion Overrides of BaseListPanel
-        #region Event Handers
+        #region Event Handlers
 
-        private EventArgs OnEntitiesSelected(string e, object o, EventArgs p)
+        private EventArgs OnEntitiesSelected(string key, object sender, EventArgs e)
         {
             // Column setup and captions run once, on the first selection, before the first load.
             if (!isLoaded)
@@ -521,7 +521,7 @@ namespace PELDEBEX.Client.Task.ListPanel
                 isLoaded = true;
             }
 
-            var param = p as MultiEntityArgs;
+            var param = e as MultiEntityArgs;
 
             // Ignores a repeated selection. When neither the new nor the previous parent is a
             // project, selecting the same entities under another parent also counts as a repeat
@@ -591,7 +591,7 @@ namespace PELDEBEX.Client.Task.ListPanel
             return treeListColumn.FieldName == H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(1992);
         }
 
-        public override bool GetDataRow(PELDEBEX.Client.Framework.Generic.NewEventArgs<ServerCluster.Task.Task> log, DataRow row)
+        public override bool GetDataRow(NewEventArgs<ServerCluster.Task.Task> log, DataRow row)
         {
             row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(1938)] = log.UID;
             row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(1948)] = log.ParentID;
@@ -629,25 +629,25 @@ namespace PELDEBEX.Client.Task.ListPanel
 
             // Assignees that can no longer be resolved are skipped rather than shown as blank
             // names.
-            var assignedToString = log.Item.AssignedTo
+            var assignedToNames = log.Item.AssignedTo
                 .Select(e => Shared.CommonDB.GetEntityItem(new EntityBase(EntityType.User, e)))
                 .Where(e => e != null)
                 .Select(e => e.Name)
                 .ToArray();
 
-            row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2206)] = string.Join(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2250), assignedToString);
+            row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2206)] = string.Join(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2250), assignedToNames);
 
 
             // Link names are sorted alphabetically so the cell text stays stable between
             // refreshes.
-            var linksToString = log.Item.LinkedTo
+            var linkedToNames = log.Item.LinkedTo
                 .Select(e => Shared.CommonDB.GetEntityItem(new EntityBase(e.EntityType, e.Id)))
                 .Where(e => e != null)
                 .Select(e => e.Name)
                 .OrderBy(name => name)
                 .ToArray();
 
-            row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2230)] = string.Join(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2250), linksToString);
+            row[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2230)] = string.Join(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2250), linkedToNames);
 
             return true;
         }
@@ -679,14 +679,14 @@ namespace PELDEBEX.Client.Task.ListPanel
             // The status column offers one image item per progress unit, using each unit's icon
             // index as both value and image.
             var items = ServerProvider.Server.TaskPropertyDB.ReadAll().Where(p => p.PropertyType == TaskPropertyType.ProgressUnit).ToList();
-            var priorityItems = new List<ImageComboBoxItem>();
+            var progressItems = new List<ImageComboBoxItem>();
             for (int i = 0; i < items.Count; i++)
             {
-                priorityItems.Add(new ImageComboBoxItem("", items[i].IconIndex, items[i].IconIndex));
+                progressItems.Add(new ImageComboBoxItem("", items[i].IconIndex, items[i].IconIndex));
             }
             CustomizeImageListColumn(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2146),
                 ControlIconList.TaskStatusIcons,
-                priorityItems,
+                progressItems,
                 H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2516)
             );
             m_lvwList.Columns[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2146)].Width = 20;
@@ -696,14 +696,14 @@ namespace PELDEBEX.Client.Task.ListPanel
 
             // The priority column is built the same way from the priority properties.
             items = ServerProvider.Server.TaskPropertyDB.ReadAll().Where(p => p.PropertyType == TaskPropertyType.Priority).ToList();
-            var progressItems = new List<ImageComboBoxItem>();
+            var priorityItems = new List<ImageComboBoxItem>();
             for (int i = 0; i < items.Count; i++)
             {
-                progressItems.Add(new ImageComboBoxItem("", items[i].IconIndex, items[i].IconIndex));
+                priorityItems.Add(new ImageComboBoxItem("", items[i].IconIndex, items[i].IconIndex));
             }
             CustomizeImageListColumn(H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2028),
                 ControlIconList.TaskPriorityIcons,
-                progressItems,
+                priorityItems,
                 H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2516)
             );
             m_lvwList.Columns[H1EXj9d6EbsXnUvrBi.xWoDWkWJxXy1LUK3K9.wDKvRXmjv(2028)].Width = 20;
