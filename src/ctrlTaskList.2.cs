@@ -59,7 +59,7 @@ namespace PELDEBEX.Client.Task.ListPanel
                 m_queryWorker = new QueryFilteredLoadWorker(this);
                 m_queryWorker.WorkerException += new AsyncWorker<bool, IList<NewEventArgs<ServerCluster.Task.Task>>>.WorkerExceptionDelegate(m_queryWorker_WorkerException);
                 m_queryWorker.WorkerCompleted += new AsyncWorker<bool, IList<NewEventArgs<ServerCluster.Task.Task>>>.WorkerCompletedDelegate(m_queryWorker_WorkerCompleted);
-            };
+            }
             EntityBase requesterEntity = null;
             // The requester is passed as the parent only for a Requestor relation on a project
             // that does not share items. Otherwise ParentEntity stays null on the worker.
@@ -181,12 +181,12 @@ namespace PELDEBEX.Client.Task.ListPanel
 
         protected override void Copy()
         {
-            DataObject o = new DataObject();
+            DataObject dataObject = new DataObject();
             TaskDragItem item = new TaskDragItem(m_viewModule, m_lvwList.SelectionArgs.ToArray());
-            o.SetData(typeof(TaskDragItem), item);
+            dataObject.SetData(typeof(TaskDragItem), item);
             // The clipboard holds a TaskDragItem under its own type. Passing true keeps the data
             // on the clipboard after the application exits.
-            Clipboard.SetDataObject(o, true);
+            Clipboard.SetDataObject(dataObject, true);
         }
 
         public override void RegisterHandlers()
@@ -437,29 +437,27 @@ namespace PELDEBEX.Client.Task.ListPanel
 
         private string PopulateLinkedTo(ServerCluster.Task.Task task)
         {
-            string linkedTo = string.Empty;
             try
             {
                 List<string> names = new List<string>();
                 // The left side of each relation is treated as the linked item. Items that cannot
                 // be resolved are skipped, names are joined with "," and no space, and any
                 // exception leaves the cell empty.
-                var linkedtemp = ServerProvider.Server.ItemRelationDB.ListAll(ItemType.Task, task.Id);
+                var relations = ServerProvider.Server.ItemRelationDB.ListAll(ItemType.Task, task.Id);
                 List<EntityBase> linkedEntities = new List<EntityBase>();
-                foreach (ItemRelation link in linkedtemp)
+                foreach (ItemRelation link in relations)
                 {
                     linkedEntities.Add(new EntityBase(link.LeftType, link.LeftId));
                 }
                 foreach (EntityBase item in linkedEntities)
                 {
-                    IEntityItem linkedTemp = CommonDB.GetEntityItem(item);
-                    if (linkedTemp == null)
+                    IEntityItem linkedItem = CommonDB.GetEntityItem(item);
+                    if (linkedItem == null)
                         continue;
                     else
-                        names.Add(linkedTemp.Name);
+                        names.Add(linkedItem.Name);
                 }
-                linkedTo = string.Join(",", names.ToArray());
-                return linkedTo;
+                return string.Join(",", names.ToArray());
             }
             catch (Exception)
             {
